@@ -105,7 +105,7 @@ namespace de.solrevik.rz.campus.sharepointutils.UsersAndGroups
                         {
                             // The current user is compared by user token, not by name or e-mail,
                             // so only the caller's own account is left out.
-                            if (!user.UserToken.CompareUser(web.CurrentUser.UserToken))
+                            if (!user.UserToken.CompareUser(webSite.CurrentUser.UserToken))
                                 spUsers.Add(user);
                         }
                     }

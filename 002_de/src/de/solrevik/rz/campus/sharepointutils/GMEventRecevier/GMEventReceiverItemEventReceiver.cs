@@ -40,7 +40,7 @@ namespace de.solrevik.rz.campus.sharepointutils.GMEventRecevier {
                 List<SPGroup> groupsLst = new List<SPGroup>();
                 foreach (string s in ntoGroupValues) {
                     SPGroup n = (SPGroup)(Groups.FindGroup(properties.OpenWeb(), s));
-                    groupsLst.Add(n);
+                    if (n != null) groupsLst.Add(n);
                 }
                 // Permissions are set in ItemAdded rather than ItemAdding because the list item
                 // only exists once it has been added.

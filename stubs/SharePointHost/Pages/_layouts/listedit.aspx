@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="SharePointHost.ListSettingsPage, SharePointHost" %>
