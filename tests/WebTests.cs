@@ -113,6 +113,7 @@ namespace Backend.Tests
             Assert.Equal(new[] { "bernd@campus.test", "dieter@campus.test", "gast@example.org" },
                 SmtpSink.Instance.Mails(3).SelectMany(m => m.Recipients).OrderBy(r => r));
             string list = Send(host.ListView, null).Body;
+            Assert.Contains(";#Portal Mitglieder;#", list);
             Assert.Contains("Versendete E-Mails: 3", list);
             Assert.Contains("Portal Mitglieder: Read<br/>Anna Albers: Full Control", list);
         }
@@ -145,7 +146,9 @@ namespace Backend.Tests
         public void SettingsPageSwitchesTheSiteGroupsOn()
         {
             string settings = Url("Mailer/GroupMailerSettings.aspx");
-            Assert.Matches("value=\"InputFormRadioButton2\" checked=\"checked\"", Send(settings, null).Body);
+            string page = Send(settings, null).Body;
+            Assert.Matches("value=\"InputFormRadioButton2\" checked=\"checked\"", page);
+            Assert.Contains("href=\"" + Url("listedit.aspx") + "\">Abbrechen", page);
             Assert.DoesNotContain("Fachschaft", Send(NewForm, null).Body);
 
             Answer answer = Post(settings, "ShowSiteGroups=InputFormRadioButton1", "SubmitButton=OK");

@@ -1,1 +1,2 @@
 <%@ Page Language="C#" Inherits="SharePointHost.ListViewPage, SharePointHost" %>
+<%-- Stand-in for one of SharePoint Server's list pages; the code is in SharePointHost/Pages.cs. --%>
