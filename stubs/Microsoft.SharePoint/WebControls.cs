@@ -91,8 +91,9 @@ namespace Microsoft.SharePoint.WebControls
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-            if (!Page.IsPostBack && ControlMode == SPControlMode.Edit && ItemFieldValue != null)
-                Value = ItemFieldValue;
+            if (Page.IsPostBack || ControlMode != SPControlMode.Edit) return;
+            object value = ItemFieldValue;
+            if (value != null) Value = value;
         }
 
         /// <summary>Checks a required value and the field's own rules.</summary>

@@ -20,8 +20,8 @@ namespace SharePointHost
         /// </summary>
         public static void Activate(Guid siteId, string featureName)
         {
-            string folder = SPUtility.GetGenericSetupPath("TEMPLATE\\FEATURES\\" + featureName);
-            XElement feature = XDocument.Load(Path.Combine(folder, "Feature.xml")).Root;
+            string folder;
+            XElement feature = LoadFeature(featureName, out folder);
             using (SPSite site = new SPSite(siteId))
             using (SPWeb web = site.OpenWeb())
             {
@@ -38,10 +38,16 @@ namespace SharePointHost
         /// <summary>Calls the feature receiver's FeatureDeactivating; provisioned lists stay.</summary>
         public static void Deactivate(Guid siteId, string featureName)
         {
-            string folder = SPUtility.GetGenericSetupPath("TEMPLATE\\FEATURES\\" + featureName);
-            XElement feature = XDocument.Load(Path.Combine(folder, "Feature.xml")).Root;
+            string folder;
+            XElement feature = LoadFeature(featureName, out folder);
             using (SPSite site = new SPSite(siteId))
                 Receiver(feature).FeatureDeactivating(Properties(site, featureName));
+        }
+
+        private static XElement LoadFeature(string featureName, out string folder)
+        {
+            folder = SPUtility.GetGenericSetupPath("TEMPLATE\\FEATURES\\" + featureName);
+            return XDocument.Load(Path.Combine(folder, "Feature.xml")).Root;
         }
 
         private static void ProvisionList(SPWeb web, XElement elements, XElement instance)

@@ -14,9 +14,12 @@ namespace SharePointHost
 {
     public abstract class ListPage : Page
     {
+        private SPList list;
+
+        /// <summary>The list named by the List query value, looked up once per request.</summary>
         protected SPList List
         {
-            get { return SPContext.Current.Web.Lists[new Guid(Request.QueryString["List"])]; }
+            get { return list ?? (list = SPContext.Current.Web.Lists[new Guid(Request.QueryString["List"])]); }
         }
 
         protected string ListUrl(string page) { return "/_layouts/" + page + "?List=" + List.ID; }
