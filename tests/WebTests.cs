@@ -147,6 +147,7 @@ namespace Backend.Tests
         {
             string settings = Url("Mailer/GroupMailerSettings.aspx");
             string page = Send(settings, null).Body;
+            Assert.Contains("<meta charset=\"utf-8\"/>", page);
             Assert.Matches("value=\"InputFormRadioButton2\" checked=\"checked\"", page);
             Assert.Contains("href=\"" + Url("listedit.aspx") + "\">Abbrechen", page);
             Assert.DoesNotContain("Fachschaft", Send(NewForm, null).Body);

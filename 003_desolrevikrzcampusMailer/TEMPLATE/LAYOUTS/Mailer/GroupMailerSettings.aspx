@@ -1,7 +1,7 @@
 <%@ Page Language="C#" Inherits="de.solrevik.rz.campus.Mailer.GroupMailerSettings, Backend" %>
 <%@ Register TagPrefix="SharePoint" Assembly="Microsoft.SharePoint" Namespace="Microsoft.SharePoint.WebControls" %>
 <html>
-<head><title>Mailer-Einstellungen</title></head>
+<head><meta charset="utf-8"/><title>Mailer-Einstellungen</title></head>
 <body>
   <form id="SettingsForm" runat="server">
     <h2>Mailer-Einstellungen</h2>
