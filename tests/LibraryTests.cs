@@ -90,7 +90,7 @@ namespace Backend.Tests
         [Fact]
         public void GroupsAreFoundOnTheWebThenOnTheSite()
         {
-            Assert.Equal(new[] { "Portal Besitzer", "Portal Mitglieder" }, Groups.GetAllGroups(web).Select(g => g.Name));
+            Assert.Equal(new[] { "Portal Besitzer", "Portal Mitglieder", "Lehrer & Tutoren" }, Groups.GetAllGroups(web).Select(g => g.Name));
             Assert.Equal(13, Groups.FindGroup(web, "Fachschaft").ID);
             Assert.Equal(12, Groups.FindGroup(web, "Portal Mitglieder").ID);
             Assert.Null(Groups.FindGroup(web, "Unbekannt"));
@@ -162,6 +162,7 @@ namespace Backend.Tests
         {
             CarbonCopyField field = new CarbonCopyField(new SPFieldCollection(), "CarbonCopyField", "Cc");
             Assert.Equal("a@b.de; ;c@d.org;", field.GetValidatedString("a@b.de; ;c@d.org;"));
+            Assert.Equal(String.Empty, field.GetValidatedString(null));
             Assert.Throws<SPFieldValidationException>(() => field.GetValidatedString("a@b.de; kein-mail"));
         }
 

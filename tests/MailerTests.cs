@@ -66,7 +66,11 @@ namespace Backend.Tests
         [Fact]
         public void HtmlItemIsMailedToEachDistinctMemberWithFooterAndPriority()
         {
-            SPListItem item = Save(ActivatedList(), Html, ";#Portal Mitglieder;#Unbekannt;#Portal Besitzer;#", "Treffen", "<b>Hallo</b>", "Hoch");
+            SPList list = ActivatedList();
+            int openWebs = SPWeb.OpenWebs;
+            SPListItem item = Save(list, Html, ";#Portal Mitglieder;#Unbekannt;#Portal Besitzer;#Lehrer & Tutoren;#", "Treffen", "<b>Hallo</b>", "Hoch");
+
+            Assert.Equal(openWebs, SPWeb.OpenWebs);
 
             var mails = SmtpSink.Instance.Mails(3);
             Assert.Equal(new[] { "bernd@campus.test", "dieter@campus.test", "extern@example.org" }, mails.SelectMany(m => m.Recipients).OrderBy(r => r));
@@ -76,7 +80,7 @@ namespace Backend.Tests
             Assert.Equal("1", mail.Headers["X-Priority"]);
             Assert.StartsWith("text/html", mail.Headers["Content-Type"]);
             Assert.Contains("<b>Hallo</b>", mail.Body);
-            Assert.Contains("Diese Nachricht wurde über die Website <a href=\"http://localhost:8080\">Campus Portal</a> an die Mitglieder der Gruppen \"Portal Mitglieder\", \"Portal Besitzer\" gesendet.", mail.Body);
+            Assert.Contains("Diese Nachricht wurde über die Website <a href=\"http://localhost:8080\">Campus Portal</a> an die Mitglieder der Gruppen \"Portal Mitglieder\", \"Portal Besitzer\", \"Lehrer &amp; Tutoren\" gesendet.", mail.Body);
             Assert.Equal("3", item["MailSent"]);
             Assert.Equal("1", item["MailError"]);
             Assert.Contains("Versendete E-Mails: 3", (string)item["MailLog"]);

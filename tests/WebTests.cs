@@ -101,6 +101,7 @@ namespace Backend.Tests
             Assert.Contains("<option value=\"Hoch\">Hoch</option>", page);
             Assert.Contains("Portal Mitglieder</td><td>(3)", page);
             Assert.Contains("Portal Besitzer</td><td>(1)", page);
+            Assert.Contains("Lehrer &amp; Tutoren</td><td>(1)", page);
             Assert.Contains("DoCheck('GroupSelectAllList')", page);
         }
 

@@ -304,8 +304,16 @@ namespace de.solrevik.rz.campus.sharepointutils.EMail
             eMailMessage.Priority = this.priority;
 
             // Throws exceptions if message could not be delivered, these should be handled
-            // by caller, who should also handle connection closures
-            eMailClient.Send(eMailMessage);
+            // by caller; the message and the connection are released either way
+            try
+            {
+                eMailClient.Send(eMailMessage);
+            }
+            finally
+            {
+                eMailMessage.Dispose();
+                eMailClient.Dispose();
+            }
         }
         
     }

@@ -32,7 +32,7 @@ namespace de.solrevik.rz.campus.Mailer
         {
             // Empty input is not checked here. Blank entries, such as one left by a trailing ";",
             // are skipped.
-            if (!String.IsNullOrEmpty(value.ToString()))
+            if (value != null && !String.IsNullOrEmpty(value.ToString()))
             {
                 String[] mailAdresses = value.ToString().Split(';');
 

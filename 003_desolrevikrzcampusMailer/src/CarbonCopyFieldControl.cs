@@ -36,7 +36,7 @@ namespace de.solrevik.rz.campus.Mailer
             set
             {
                 this.EnsureChildControls();
-                this.CarbonCopyField.Text = (string)this.ItemFieldValue;
+                this.CarbonCopyField.Text = (string)value;
             }
         }
 

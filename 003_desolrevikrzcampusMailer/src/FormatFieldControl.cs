@@ -35,7 +35,7 @@ namespace de.solrevik.rz.campus.Mailer
             set
             {
                 EnsureChildControls();
-                this.FormatDrpDwn.SelectedValue = (string)this.ItemFieldValue;
+                this.FormatDrpDwn.SelectedValue = (string)value;
             }
         }
 

@@ -28,7 +28,7 @@ namespace de.solrevik.rz.campus.Mailer
         {
             // An empty value always fails, so a user account without an e-mail address cannot
             // send.
-            if (String.IsNullOrEmpty(value.ToString()) || !regex.IsMatch(value.ToString()))
+            if (value == null || String.IsNullOrEmpty(value.ToString()) || !regex.IsMatch(value.ToString()))
             {
                 throw new SPFieldValidationException("Ihr Account enthält keine gültige E-Mailadresse. Bitte wenden Sie sich an Ihren Administartor.");
             }

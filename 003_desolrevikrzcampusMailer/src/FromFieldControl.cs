@@ -34,7 +34,7 @@ namespace de.solrevik.rz.campus.Mailer
             set
             {
                 EnsureChildControls();
-                FromField.Text = (string)this.ItemFieldValue;
+                FromField.Text = (string)value;
             }
         }
 

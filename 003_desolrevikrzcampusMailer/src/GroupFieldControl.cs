@@ -6,6 +6,7 @@ using System.Configuration;
 using System.Collections.Generic;
 using System.Web.UI.HtmlControls;
 using Microsoft.SharePoint.Administration.Claims;
+using System.Web;
 using System.Web.UI;
 using de.solrevik.rz.campus.sputils.Security;
 
@@ -171,18 +172,20 @@ namespace de.solrevik.rz.campus.Mailer
                 // Uses an elevated site so groups and member counts can be read even when the
                 // current user cannot see them.
                 using (SPSite site = SPSiteSecurity.GetElevatedSite(SPContext.Current.Site))
+                using (SPWeb web = site.OpenWeb(SPContext.Current.Web.ID))
                 {
-                    foreach (SPGroup gr in site.OpenWeb(SPContext.Current.Web.ID).Groups)
+                    foreach (SPGroup gr in web.Groups)
                     {
                         // The current user is left out of the count. Example: 5 members including
-                        // the user shows "(4)".
+                        // the user shows "(4)". Membership is asked through the user's own web,
+                        // since the current user of the elevated web is the system account.
                         int countUsers = gr.Users.Count;
-                        if (gr.ContainsCurrentUser)
+                        if (SPContext.Current.Web.SiteGroups.GetByID(gr.ID).ContainsCurrentUser)
                             countUsers--;
 
                         // The text closes the table cell so the count lands in its own cell; the
-                        // value is the bare group name.
-                        ListItem item = new ListItem(gr.Name + "</td><td>(" + countUsers + ")", gr.Name);
+                        // name is HTML-encoded there, and the value is the bare group name.
+                        ListItem item = new ListItem(HttpUtility.HtmlEncode(gr.Name) + "</td><td>(" + countUsers + ")", gr.Name);
                         item.Attributes["class"] = "ms-RadioText";
                         this.GroupSelector.Items.Add(item);
                         adderGroupIDs.Add(gr.ID);
@@ -191,17 +194,17 @@ namespace de.solrevik.rz.campus.Mailer
                     if (ShowSiteGroupSelector)
                     {
 
-                        foreach (SPGroup gr in site.OpenWeb().SiteGroups)
+                        foreach (SPGroup gr in web.SiteGroups)
                         {
                             // Groups already shown in the web-group list are skipped by ID, so
                             // none appears twice.
                             if (!adderGroupIDs.Contains(gr.ID))
                             {
                                 int countUsers = gr.Users.Count;
-                                if (gr.ContainsCurrentUser)
+                                if (SPContext.Current.Web.SiteGroups.GetByID(gr.ID).ContainsCurrentUser)
                                     countUsers--;
 
-                                ListItem item = new ListItem(gr.Name + "</td><td>(" + countUsers + ")", gr.Name);
+                                ListItem item = new ListItem(HttpUtility.HtmlEncode(gr.Name) + "</td><td>(" + countUsers + ")", gr.Name);
                                 item.Attributes["class"] = "ms-RadioText";
                                 this.SiteGroupSelector.Items.Add(item);
                             }

@@ -34,7 +34,7 @@ namespace de.solrevik.rz.campus.Mailer
             set
             {
                 EnsureChildControls();
-                this.PriorityDrpDwn.SelectedValue = (string)this.ItemFieldValue;
+                this.PriorityDrpDwn.SelectedValue = (string)value;
             }
         }
 

@@ -43,12 +43,13 @@ namespace de.solrevik.rz.campus.sharepointutils.UsersAndGroups
                     {
                         // Groups on the web are searched first, so a web group wins over a
                         // site-wide group with the same name. The first exact, case-sensitive
-                        // match is returned.
+                        // match is returned, fetched by ID through the caller's web, since the
+                        // elevated web is disposed on return.
                         foreach (SPGroup grp in web.Groups)
                         {
                             if (grp.Name == groupName)
                             {
-                                spGroup = grp;
+                                spGroup = spWebSite.SiteGroups.GetByID(grp.ID);
                                 return spGroup;
                             }
                         }
@@ -58,7 +59,7 @@ namespace de.solrevik.rz.campus.sharepointutils.UsersAndGroups
                         {
                             if (grp.Name == groupName)
                             {
-                                spGroup = grp;
+                                spGroup = spWebSite.SiteGroups.GetByID(grp.ID);
                                 return spGroup;
                             }
                         }

@@ -8,6 +8,8 @@ using System.Linq;
 using System.Web;
 using Microsoft.SharePoint.Administration;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
+
 namespace Microsoft.SharePoint
 {
     /// <summary>The content of one site collection, as its content database would hold it.</summary>
@@ -63,11 +65,15 @@ namespace Microsoft.SharePoint
     public class SPWeb : IDisposable
     {
         private readonly SiteContent content;
+        private bool disposed;
+        /// <summary>Webs opened and not yet disposed, as SharePoint's leak log would count them.</summary>
+        internal static int OpenWebs;
 
         internal SPWeb(SPSite site)
         {
             Site = site;
             content = site.Content;
+            System.Threading.Interlocked.Increment(ref OpenWebs);
         }
 
         public SPSite Site { get; private set; }
@@ -82,7 +88,12 @@ namespace Microsoft.SharePoint
         public SPRoleDefinitionCollection RoleDefinitions { get { return content.RoleDefinitions; } }
         public SPGroup AssociatedOwnerGroup { get { return content.OwnerGroup; } }
         public SPPropertyBag Properties { get { return content.Properties; } }
-        public void Dispose() { }
+
+        public void Dispose()
+        {
+            if (!disposed) System.Threading.Interlocked.Decrement(ref OpenWebs);
+            disposed = true;
+        }
     }
 
     /// <summary>A web's property bag: a string dictionary; Update keeps it (in memory here).</summary>

@@ -11,6 +11,7 @@ using de.solrevik.rz.campus.sharepointutils.UsersAndGroups;
 using de.solrevik.rz.campus.sharepointutils.EMail;
 using System.Net.Mail;
 using System.Text;
+using System.Web;
 using de.solrevik.rz.campus.sputils.ItemEventReceiverHelper;
 using VSeWSS;
 
@@ -38,13 +39,15 @@ namespace de.solrevik.rz.campus.sharepointutils.GMEventRecevier {
             if (newListItem != null) {
                 var ntoGroupValues = ItemEventReceiverHelper.GetValues(newListItem[toField]);
                 List<SPGroup> groupsLst = new List<SPGroup>();
-                foreach (string s in ntoGroupValues) {
-                    SPGroup n = (SPGroup)(Groups.FindGroup(properties.OpenWeb(), s));
-                    if (n != null) groupsLst.Add(n);
+                using (SPWeb web = properties.OpenWeb()) {
+                    foreach (string s in ntoGroupValues) {
+                        SPGroup n = (SPGroup)(Groups.FindGroup(web, s));
+                        if (n != null) groupsLst.Add(n);
+                    }
+                    // Permissions are set in ItemAdded rather than ItemAdding because the list item
+                    // only exists once it has been added.
+                    ItemEventReceiverHelper.SetListItemPermissions(newListItem, groupsLst, web.CurrentUser);
                 }
-                // Permissions are set in ItemAdded rather than ItemAdding because the list item
-                // only exists once it has been added.
-                ItemEventReceiverHelper.SetListItemPermissions(newListItem, groupsLst, properties.OpenWeb().CurrentUser);
                 // Events are suppressed around the save because ItemUpdating cancels every update;
                 // without this, writing the permissions would be refused by this same receiver.
                 this.DisableEventFiring();
@@ -95,14 +98,16 @@ namespace de.solrevik.rz.campus.sharepointutils.GMEventRecevier {
                 sentInternalName = web.Lists[properties.ListId].Fields[sentField].InternalName;
                 errorInternalName = web.Lists[properties.ListId].Fields[errorField].InternalName;
             }
-            GroupMail gm = new GroupMail(properties.OpenWeb().CurrentUser);
+            // The user's web for the sender, the group lookup and the send; disposed in finally.
+            SPWeb currentWeb = properties.OpenWeb();
+            GroupMail gm = new GroupMail(currentWeb.CurrentUser);
             try {
                 gm.SetSPSMTPServer(SPWebService.ContentService.WebApplications);
 
                 // Group names that do not resolve to a group are skipped, so they receive no mail
                 // and do not appear in the footer.
                 foreach (string group in ItemEventReceiverHelper.GetValues(properties.AfterProperties[toInternalName])) {
-                    SPGroup o = (SPGroup)(Groups.FindGroup(properties.OpenWeb(), group));
+                    SPGroup o = (SPGroup)(Groups.FindGroup(currentWeb, group));
                     if (o != null) {
                         gm.AddGroup(o);
                     }
@@ -147,7 +152,7 @@ namespace de.solrevik.rz.campus.sharepointutils.GMEventRecevier {
                 }
                 // The send log is written into the item's own log field before the item is saved,
                 // so it is stored in the same save.
-                properties.AfterProperties[logInternalName] = gm.SendGroupMail(properties.OpenWeb());
+                properties.AfterProperties[logInternalName] = gm.SendGroupMail(currentWeb);
             } catch (Exception exc) {
                 StringBuilder s = new StringBuilder(exc.Message);
                 foreach (string error in gm.LogMessages) {
@@ -157,6 +162,7 @@ namespace de.solrevik.rz.campus.sharepointutils.GMEventRecevier {
             } finally {
                 properties.AfterProperties[sentInternalName] = gm.MailsSent.ToString();
                 properties.AfterProperties[errorInternalName] = gm.MailsWithError.ToString();
+                currentWeb.Dispose();
             }
         }
         /// <summary>
@@ -189,7 +195,7 @@ namespace de.solrevik.rz.campus.sharepointutils.GMEventRecevier {
                 footer.Append(" ");
                 foreach (SPGroup item in gm.GetAddedGroups()) {
                     footer.Append("\"");
-                    footer.Append(item.Name);
+                    footer.Append(HttpUtility.HtmlEncode(item.Name));
                     footer.Append("\"");
                     footer.Append(", ");
                 }
