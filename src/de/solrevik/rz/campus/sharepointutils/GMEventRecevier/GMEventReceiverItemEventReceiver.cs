@@ -35,18 +35,18 @@ namespace de.solrevik.rz.campus.sharepointutils.GMEventRecevier {
 
         
         public override void ItemAdded(SPItemEventProperties properties) {
-            Microsoft.SharePoint.SPListItem newListItem = properties.ListItem;
+            SPListItem newListItem = properties.ListItem;
             if (newListItem != null) {
-                var ntoGroupValues = ItemEventReceiverHelper.GetValues(newListItem[toField]);
-                List<SPGroup> groupsLst = new List<SPGroup>();
+                var toGroupValues = ItemEventReceiverHelper.GetValues(newListItem[toField]);
+                List<SPGroup> groups = new List<SPGroup>();
                 using (SPWeb web = properties.OpenWeb()) {
-                    foreach (string s in ntoGroupValues) {
-                        SPGroup n = (SPGroup)(Groups.FindGroup(web, s));
-                        if (n != null) groupsLst.Add(n);
+                    foreach (string groupName in toGroupValues) {
+                        SPGroup group = Groups.FindGroup(web, groupName);
+                        if (group != null) groups.Add(group);
                     }
                     // Permissions are set in ItemAdded rather than ItemAdding because the list item
                     // only exists once it has been added.
-                    ItemEventReceiverHelper.SetListItemPermissions(newListItem, groupsLst, web.CurrentUser);
+                    ItemEventReceiverHelper.SetListItemPermissions(newListItem, groups, web.CurrentUser);
                 }
                 // Events are suppressed around the save because ItemUpdating cancels every update;
                 // without this, writing the permissions would be refused by this same receiver.
@@ -85,10 +85,9 @@ namespace de.solrevik.rz.campus.sharepointutils.GMEventRecevier {
                 subjectInternalName = web.Lists[properties.ListId].Fields[subjectField].InternalName;
                 // The last content type that derives from htmlContentType wins; its name is later
                 // compared with the item's chosen content type to choose HTML or plain text.
-                foreach (SPContentType sPContentType in web.Lists[properties.ListId].ContentTypes) {
-                    SPContentTypeId id = sPContentType.Id;
-                    if (id.IsChildOf(htmlContentType)) {
-                        htmlType = sPContentType;
+                foreach (SPContentType contentType in web.Lists[properties.ListId].ContentTypes) {
+                    if (contentType.Id.IsChildOf(htmlContentType)) {
+                        htmlType = contentType;
                     }
                 }
                 messageHTMLInternalName = web.Lists[properties.ListId].Fields[messageHTMLField].InternalName;
@@ -107,9 +106,9 @@ namespace de.solrevik.rz.campus.sharepointutils.GMEventRecevier {
                 // Group names that do not resolve to a group are skipped, so they receive no mail
                 // and do not appear in the footer.
                 foreach (string group in ItemEventReceiverHelper.GetValues(properties.AfterProperties[toInternalName])) {
-                    SPGroup o = (SPGroup)(Groups.FindGroup(currentWeb, group));
-                    if (o != null) {
-                        gm.AddGroup(o);
+                    SPGroup spGroup = Groups.FindGroup(currentWeb, group);
+                    if (spGroup != null) {
+                        gm.AddGroup(spGroup);
                     }
                 }
 
@@ -143,22 +142,22 @@ namespace de.solrevik.rz.campus.sharepointutils.GMEventRecevier {
                 // localized Low or High labels maps to Normal, so the comparison depends on the
                 // web's language.
                 if (properties.AfterProperties[priorityInternalName] != null) {
-                    gm.Priority = System.Net.Mail.MailPriority.Normal;
+                    gm.Priority = MailPriority.Normal;
                     if (properties.AfterProperties[priorityInternalName].ToString() == priorityValueLow) {
-                        gm.Priority = System.Net.Mail.MailPriority.Low;
+                        gm.Priority = MailPriority.Low;
                     } else if (properties.AfterProperties[priorityInternalName].ToString() == priorityValueHigh) {
-                        gm.Priority = System.Net.Mail.MailPriority.High;
+                        gm.Priority = MailPriority.High;
                     }
                 }
                 // The send log is written into the item's own log field before the item is saved,
                 // so it is stored in the same save.
                 properties.AfterProperties[logInternalName] = gm.SendGroupMail(currentWeb);
             } catch (Exception exc) {
-                StringBuilder s = new StringBuilder(exc.Message);
+                StringBuilder log = new StringBuilder(exc.Message);
                 foreach (string error in gm.LogMessages) {
-                    s.AppendLine(error);
+                    log.AppendLine(error);
                 }
-                properties.AfterProperties[logInternalName] = s.ToString();
+                properties.AfterProperties[logInternalName] = log.ToString();
             } finally {
                 properties.AfterProperties[sentInternalName] = gm.MailsSent.ToString();
                 properties.AfterProperties[errorInternalName] = gm.MailsWithError.ToString();
@@ -250,7 +249,7 @@ namespace de.solrevik.rz.campus.sharepointutils.GMEventRecevier {
         public override void ItemUpdating(SPItemEventProperties properties) {
             properties.Status = SPEventReceiverStatus.CancelWithError;
             using (SPWeb web = properties.OpenWeb()) {
-                UInt32 webLCID = web.Language; ;
+                UInt32 webLCID = web.Language;
                 properties.ErrorMessage = SPUtility.GetLocalizedString("$Resources:Mailer,ErrorMsg", "Mailer", webLCID);
             }
             properties.Cancel = true;
