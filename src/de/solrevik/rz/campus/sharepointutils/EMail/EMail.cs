@@ -236,15 +236,12 @@ namespace de.solrevik.rz.campus.sharepointutils.EMail
 
             if (spWebApplicationCollection != null)
             {
-                // The new instance is overwritten on the first pass, so only the value read from
-                // each web application is used.
-                SPOutboundMailServiceInstance spOutboundMailServiceInstance = new SPOutboundMailServiceInstance();
                 // The first web application whose outbound mail service has a non-empty server
                 // address wins, and the loop stops there. If none has one, smtpServerAddress is
                 // left unchanged and false is returned.
                 foreach (SPWebApplication webApplication in spWebApplicationCollection)
                 {
-                    spOutboundMailServiceInstance = webApplication.OutboundMailServiceInstance;
+                    SPOutboundMailServiceInstance spOutboundMailServiceInstance = webApplication.OutboundMailServiceInstance;
                     serverName = (spOutboundMailServiceInstance != null && spOutboundMailServiceInstance.Server != null)
                         ? spOutboundMailServiceInstance.Server.Address
                         : null;
@@ -481,13 +478,12 @@ namespace de.solrevik.rz.campus.sharepointutils.EMail
 
             if (spWebApplicationCollection != null)
             {
-                SPOutboundMailServiceInstance spOutboundMailServiceInstance = new SPOutboundMailServiceInstance();
                 // The first web application with a non-empty outbound server address sets
                 // smtpServerAddress. Without one, the field keeps its old value, which starts as
                 // String.Empty.
                 foreach (SPWebApplication webApplication in spWebApplicationCollection)
                 {
-                    spOutboundMailServiceInstance = webApplication.OutboundMailServiceInstance;
+                    SPOutboundMailServiceInstance spOutboundMailServiceInstance = webApplication.OutboundMailServiceInstance;
                     serverName = (spOutboundMailServiceInstance != null && spOutboundMailServiceInstance.Server != null)
                         ? spOutboundMailServiceInstance.Server.Address
                         : null;

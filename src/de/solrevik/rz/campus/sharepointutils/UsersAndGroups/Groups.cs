@@ -101,8 +101,8 @@ namespace de.solrevik.rz.campus.sharepointutils.UsersAndGroups
                 {
                     using (SPWeb web = site.OpenWeb(webSite.ID))
                     {
-                        SPGroup spGroup2 = web.SiteGroups.GetByID(spGroup.ID);
-                        foreach (SPUser user in spGroup2.Users)
+                        SPGroup elevatedGroup = web.SiteGroups.GetByID(spGroup.ID);
+                        foreach (SPUser user in elevatedGroup.Users)
                         {
                             // The current user is compared by user token, not by name or e-mail,
                             // so only the caller's own account is left out.

@@ -42,12 +42,12 @@ namespace de.solrevik.rz.campus.sputils.ItemEventReceiverHelper
             {
                 // Every space is removed, including spaces inside an entry, and empty entries are
                 // dropped. For example, "a b; c;;d" gives ["ab", "c", "d"].
-                string perms = afterProperties.ToString().Replace(" ", String.Empty);
-                string[] perminfo = perms.Split(';');
-                foreach (string p in perminfo)
+                string addresses = afterProperties.ToString().Replace(" ", String.Empty);
+                string[] entries = addresses.Split(';');
+                foreach (string entry in entries)
                 {
-                    if (!String.IsNullOrEmpty(p))
-                        values.Add(p);
+                    if (!String.IsNullOrEmpty(entry))
+                        values.Add(entry);
                 }
             }
             return values;
@@ -62,7 +62,6 @@ namespace de.solrevik.rz.campus.sputils.ItemEventReceiverHelper
                 using (SPWeb web = site.OpenWeb(item.Web.ID))
                 {
                     // first break permissions and remove existing assignments
-                    SPListItemCollection items = web.Lists[item.ParentList.ID].Items;
                     // Fetch the item again through the elevated web, because the item passed in
                     // carries the caller's rights.
                     SPListItem listItem = web.Lists[item.ParentList.ID].Items[item.UniqueId];
@@ -101,11 +100,11 @@ namespace de.solrevik.rz.campus.sputils.ItemEventReceiverHelper
                     }
 
                     // Add full control permissions to uploader
-                    SPRoleAssignment roleUserRD = new SPRoleAssignment(user);
+                    SPRoleAssignment userRole = new SPRoleAssignment(user);
                     // Administrator is the full-control role.
-                    SPRoleDefinition definitionUserRD = web.RoleDefinitions.GetByType(SPRoleType.Administrator);
-                    roleUserRD.RoleDefinitionBindings.Add(definitionUserRD);
-                    listItem.RoleAssignments.Add(roleUserRD);
+                    SPRoleDefinition userDefinition = web.RoleDefinitions.GetByType(SPRoleType.Administrator);
+                    userRole.RoleDefinitionBindings.Add(userDefinition);
+                    listItem.RoleAssignments.Add(userRole);
 
                     // Add permissions to "Eigentuemer" group
                     if (web.AssociatedOwnerGroup != null)

@@ -8,8 +8,7 @@ namespace de.solrevik.rz.campus.sputils.Security
         {
             SPUserToken elevatedUserToken = GetSystemToken(siteCollection);
             // The caller owns this site and must dispose it.
-            SPSite site = new SPSite(siteCollection.ID, elevatedUserToken);
-            return site;
+            return new SPSite(siteCollection.ID, elevatedUserToken);
         }
 
         private static SPUserToken GetSystemToken(SPSite siteCollection)
