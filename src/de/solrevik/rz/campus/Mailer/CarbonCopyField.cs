@@ -34,9 +34,9 @@ namespace de.solrevik.rz.campus.Mailer
             // are skipped.
             if (value != null && !String.IsNullOrEmpty(value.ToString()))
             {
-                String[] mailAdresses = value.ToString().Split(';');
+                String[] mailAddresses = value.ToString().Split(';');
 
-                foreach (String mail in mailAdresses)
+                foreach (String mail in mailAddresses)
                 {
                     if ((!String.IsNullOrEmpty(mail.Trim())) && (!regex.IsMatch(mail.Trim())))
                     {

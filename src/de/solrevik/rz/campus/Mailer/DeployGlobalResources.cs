@@ -52,13 +52,13 @@ namespace de.solrevik.rz.campus.Mailer
                     String[] sourceFiles =
                         Directory.GetFiles(sourcePath, "*.resx");
 
-                    foreach (String sourceFP in sourceFiles)
+                    foreach (String sourceFile in sourceFiles)
                     {
                         String resxFilename =
-                            Path.GetFileName(sourceFP);
+                            Path.GetFileName(sourceFile);
                         // Existing files are overwritten, so running the job again just refreshes
                         // the copies.
-                        File.Copy(sourceFP,
+                        File.Copy(sourceFile,
                             Path.Combine(globalResourcesPath, resxFilename),
                             true);
                     }

@@ -14,8 +14,8 @@ namespace de.solrevik.rz.campus.Mailer
             : base(fields, fieldName)
         { }
 
-        public GroupField(SPFieldCollection fields, string fieldName, string displayName)
-            : base(fields, fieldName, displayName)
+        public GroupField(SPFieldCollection fields, string typeName, string displayName)
+            : base(fields, typeName, displayName)
         { }
 
         public override BaseFieldControl FieldRenderingControl

@@ -167,7 +167,7 @@ namespace de.solrevik.rz.campus.Mailer
 
             if (!this.Page.IsPostBack)
             {
-                List<int> adderGroupIDs = new List<int>();
+                List<int> addedGroupIDs = new List<int>();
 
                 // Uses an elevated site so groups and member counts can be read even when the
                 // current user cannot see them.
@@ -188,7 +188,7 @@ namespace de.solrevik.rz.campus.Mailer
                         ListItem item = new ListItem(HttpUtility.HtmlEncode(gr.Name) + "</td><td>(" + countUsers + ")", gr.Name);
                         item.Attributes["class"] = "ms-RadioText";
                         this.GroupSelector.Items.Add(item);
-                        adderGroupIDs.Add(gr.ID);
+                        addedGroupIDs.Add(gr.ID);
                     }
 
                     if (ShowSiteGroupSelector)
@@ -198,7 +198,7 @@ namespace de.solrevik.rz.campus.Mailer
                         {
                             // Groups already shown in the web-group list are skipped by ID, so
                             // none appears twice.
-                            if (!adderGroupIDs.Contains(gr.ID))
+                            if (!addedGroupIDs.Contains(gr.ID))
                             {
                                 int countUsers = gr.Users.Count;
                                 if (SPContext.Current.Web.SiteGroups.GetByID(gr.ID).ContainsCurrentUser)

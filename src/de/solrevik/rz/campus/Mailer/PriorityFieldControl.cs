@@ -51,7 +51,7 @@ namespace de.solrevik.rz.campus.Mailer
             if (!this.Page.IsPostBack)
             {
                 // Falls back to 1031 when there is no current web.
-                uint language = (uint)(SPContext.Current.Web != null ? SPContext.Current.Web.Language : 1031);
+                uint language = SPContext.Current.Web != null ? SPContext.Current.Web.Language : 1031;
                 // Text and value are both the localized string, so the stored value depends on the
                 // language used when it was saved.
                 this.PriorityDrpDwn.Items.AddRange(new ListItem[] { 
