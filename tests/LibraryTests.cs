@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    /// <summary>The library calls (jobs 12 to 15) on the stand-in farm.</summary>
+    /// <summary>The library calls on the stand-in farm.</summary>
     public class LibraryTests
     {
         private readonly SPWeb web;

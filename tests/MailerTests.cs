@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Backend.Tests
 {
-    /// <summary>The Mailer feature activated as the host does it; items saved as the list form does (jobs 1, 2, 3, 10, 11).</summary>
+    /// <summary>The Mailer feature activated as the host does it; items saved as the list form does.</summary>
     public class MailerTests
     {
         private const string Html = "0x01009AD118F216DE41D181E0A33C501B59AF";

@@ -34,7 +34,7 @@ namespace Backend.Tests
         public void Dispose() { process.Kill(); }
     }
 
-    /// <summary>The list forms and the settings page over HTTP (jobs 1 and 3 to 9).</summary>
+    /// <summary>The list forms and the settings page over HTTP.</summary>
     public class WebTests : IClassFixture<HostProcess>
     {
         private readonly HostProcess host;
